@@ -13,7 +13,7 @@ using System.Windows.Forms;
 
 namespace GardeLio
 {
-    class LZO
+    public class LZO
     {
 
         /// <summary>
