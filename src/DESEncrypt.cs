@@ -48,14 +48,15 @@ namespace GardeLio
             System.Array.Copy(bKey, bKey3, len);
             aes.Key = bKey3;
             byte[] bytesIV = System.Text.Encoding.UTF8.GetBytes(iv);
-            aes.IV = new byte[16];
-            for (int i = 0; i < aes.IV.Length; i++)
+            byte[] bIV = new byte[16];
+            for (int i = 0; i < bIV.Length; i++)
             {
                 if (i < bytesIV.Length)
-                    aes.IV[i] = bytesIV[i];
+                    bIV[i] = bytesIV[i];
                 else
-                    aes.IV[i] = 0;
+                    bIV[i] = 0;
             }
+            aes.IV = bIV;
             var encrypt = aes.CreateEncryptor();
             byte[] bytestr = System.Text.Encoding.UTF8.GetBytes(text);
             // An input that is already a multiple of 16 bytes still gains a whole padding block,
@@ -84,14 +85,15 @@ namespace GardeLio
                 System.Array.Copy(bKey, bKey3, len);
                 aes.Key = bKey3;
                 byte[] bytesIV = System.Text.Encoding.UTF8.GetBytes(iv);
-                aes.IV = new byte[16];
-                for (int i = 0; i < aes.IV.Length; i++)
+                byte[] bIV = new byte[16];
+                for (int i = 0; i < bIV.Length; i++)
                 {
                     if (i < bytesIV.Length)
-                        aes.IV[i] = bytesIV[i];
+                        bIV[i] = bytesIV[i];
                     else
-                        aes.IV[i] = 0;
+                        bIV[i] = 0;
                 }
+                aes.IV = bIV;
                 var decrypt = aes.CreateDecryptor();
                 var a = decrypt.TransformFinalBlock(bytestext, 0, bytestext.Length);
                 return System.Text.Encoding.UTF8.GetString(a);
