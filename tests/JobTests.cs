@@ -3,7 +3,6 @@ using NetMQ;
 using NetMQ.Sockets;
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
