@@ -60,7 +60,7 @@ namespace Example
             proxy.Stop();
 
             ManualResetEvent answered = new ManualResetEvent(false);
-            Client应答 client = new Client应答(true, form);
+            Client应答 client = new Client应答(true, form, "http://localhost:20385");
             client.SenMsg(text, r => { Console.WriteLine("Client应答 (" + client.getfwq() + "): " + r); answered.Set(); });
             answered.WaitOne();
         }

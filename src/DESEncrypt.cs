@@ -62,6 +62,8 @@ namespace GardeLio
             // An input that is already a multiple of 16 bytes still gains a whole padding block,
             // so 16 bytes encrypt to 32.
             byte[] a = encrypt.TransformFinalBlock(bytestr, 0, bytestr.Length);
+            encrypt.Dispose();
+            aes.Dispose();
             return Convert.ToBase64String(a);
         }
 
@@ -96,6 +98,8 @@ namespace GardeLio
                 aes.IV = bIV;
                 var decrypt = aes.CreateDecryptor();
                 var a = decrypt.TransformFinalBlock(bytestext, 0, bytestext.Length);
+                decrypt.Dispose();
+                aes.Dispose();
                 return System.Text.Encoding.UTF8.GetString(a);
             }
             catch (Exception) { throw; }

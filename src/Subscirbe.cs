@@ -113,10 +113,10 @@ namespace GardeLio
 
         private bool Work(string name)
         {
-            S msg = sub.ReceiveFrameString();
-            // Each publish arrives as two frames, the key and then the body; a frame equal to this
-            // client's key is taken as the key and dropped, so the next call reads the body.
-            if (msg == key) //--接收前面设置的key值的识别码
+            S msg = sub.ReceiveFrameString(out bool more);
+            // Each publish arrives as two frames, the key and then the body; the key frame is the
+            // one with more frames behind it and is dropped, so the next call reads the body.
+            if (more) //--接收前面设置的key值的识别码
                 return false;
             if (receiveHandler != null)
             {
@@ -217,9 +217,10 @@ namespace GardeLio
                 url = LZO.Out("J2h0dHA6Ly9jYWRpcC5za3lkZXYuY24RAAAWAAAA");
             }
             this.url = url;
-            this.url = "http://localhost:20385";
 
-            isHttp = true;
+            isHttp = isUrl;
+            if (!isHttp)
+                pub.Connect(url);
             this.con = con;
             thread = new ThreadOp("ClientSub",Work,33);
             thread.Start();
@@ -231,7 +232,7 @@ namespace GardeLio
             {
                 for (int i = 0; i < tasks.Count; i++)
                 {
-                    var m = tasks[i];
+                    TaskDat m; lock (tasks) m = tasks[i];
                     if (!m.isOK)
                     {
                         // Each pending message is compressed before either transport sends it; the

@@ -78,16 +78,20 @@ namespace GardeLio.Tests
         {
             Server订阅 server = new Server订阅(21986);
             string onForm = null, onWorker = null, other = null;
+            List<string> all = new List<string>();
             bool onUi = false;
             Client订阅 withForm = new Client订阅(form, "a", "tcp://localhost:21986");
             withForm.EventReceiveString += m => { onForm = m; onUi = Thread.CurrentThread == ui; };
             new Client订阅(null, "a", "tcp://localhost:21986").EventReceiveString += m => onWorker = m;
             new Client订阅(null, "b", "tcp://localhost:21986").EventReceiveString += m => other = m;
-            Assert.True(WaitFor(() => onForm != null && onWorker != null, () => server.SenMsg("hi", "a")));
+            new Client订阅(null, "", "tcp://localhost:21986").EventReceiveString += m => { lock (all) all.Add(m); };
+            Assert.True(WaitFor(() => onForm != null && onWorker != null && all.Count > 0, () => server.SenMsg("hi", "a")));
+            lock (all) Assert.DoesNotContain("a", all);
             Assert.Equal("hi", onForm);
             Assert.Equal("hi", onWorker);
             Assert.True(onUi);
             Assert.Null(other);
+            Assert.True(WaitFor(() => onWorker == "a", () => server.SenMsg("a", "a")));
         }
 
         [Fact]
@@ -136,8 +140,7 @@ namespace GardeLio.Tests
             var listener = HttpServer.Program.Start();
             try
             {
-                Client应答 client = new Client应答(true, form);
-                Assert.Equal("http://localhost:20385", client.getfwq());
+                Client应答 client = new Client应答(true, form, "http://localhost:20385");
                 var replies = new Dictionary<string, string>();
                 bool allOnUi = true;
                 foreach (string s in new[] { "one", "二" })
@@ -146,6 +149,11 @@ namespace GardeLio.Tests
                 Assert.Equal("one", replies["one"]);
                 Assert.Equal("二", replies["二"]);
                 Assert.True(allOnUi);
+                new Server应答(s => "re:" + LWFileServer.Models.CompressionHelper.DeCompress(s), 21992);
+                string viaSocket = null;
+                new Client应答(false, form, "tcp://localhost:21992").SenMsg("三", r => viaSocket = r);
+                Assert.True(WaitFor(() => viaSocket != null));
+                Assert.Equal("re:三", viaSocket);
             }
             finally { listener.Close(); }
         }
