@@ -123,7 +123,7 @@ namespace GardeLio
                 // With a control, Invoke runs the handlers on its UI thread and blocks this worker
                 // until they finish; without a control they run on the worker thread.
                 if (this.con != null)
-                    this.con.Invoke(new Action<CoreSYS.S>(receiveHandler), new object[] { msg });
+                    this.con.Invoke(receiveHandler, msg);
                 else
                     receiveHandler(msg);
             }
@@ -157,14 +157,13 @@ namespace GardeLio
         {
             this.msgfun = msgfun;
             rep.Bind("tcp://*:" + port);
-            thread = new ThreadOp("ClientSub", Work);
+            thread = new ThreadOp("ServerReply", Work);
             thread.Start();
         }
         bool Work(string name)
         {
             CoreSYS.S msg = rep.ReceiveFrameString();//同上,这里自动转换要注意
-            CoreSYS.S outstr = msgfun(msg);
-            rep.SendFrame(outstr);
+            rep.SendFrame(msgfun(msg));
             return false;
         }
 
@@ -181,10 +180,10 @@ namespace GardeLio
 
 
         public string getfwq() { return url; }
-        RequestSocket pub = new RequestSocket();
+        RequestSocket req = new RequestSocket();
         bool isHttp = false;
         string url = "";
-        CoreNet.HttpClient hc = new CoreNet.HttpClient();
+        CoreNet.HttpClient httpClient = new CoreNet.HttpClient();
 
         /// <summary>
         /// One queued request: its message, the callback for the reply, and a flag marking it
@@ -220,9 +219,9 @@ namespace GardeLio
 
             isHttp = isUrl;
             if (!isHttp)
-                pub.Connect(url);
+                req.Connect(url);
             this.con = con;
-            thread = new ThreadOp("ClientSub",Work,33);
+            thread = new ThreadOp("ClientReply",Work,33);
             thread.Start();
         }
 
@@ -238,25 +237,24 @@ namespace GardeLio
                         // Each pending message is compressed before either transport sends it; the
                         // reply reaches the callback through con.Invoke, so the client needs a
                         // non-null control.
-                        var _In = LWFileServer.Models.CompressionHelper.Compress(m.msg);
+                        var compressed = LWFileServer.Models.CompressionHelper.Compress(m.msg);
                         if (!isHttp)
                         {
                             // A request socket needs a send followed by a receive, so this blocks
                             // until the server replies.
-                            pub.SendFrame(_In);//发送
-                            CoreSYS.S msg = pub.ReceiveFrameString();//接收，注意返回的值是net string类型，这里自动转换system string了
+                            req.SendFrame(compressed);//发送
+                            CoreSYS.S msg = req.ReceiveFrameString();//接收，注意返回的值是net string类型，这里自动转换system string了
                             m.isOK = true;
-                            con.Invoke(new Action<CoreSYS.S>(m.fun), new object[] { msg });
+                            con.Invoke(m.fun, msg);
                         }
                         else
                         {
-                            string n = LZO.Out("HS9Ib21lL0luZGV4MhEAAAwAAAA=");
-                            string msg = hc.Post_txt(url + n, _In);
+                            string msg = httpClient.Post_txt(url + LZO.Out("HS9Ib21lL0luZGV4MhEAAAwAAAA="), compressed);
                             // A reply that fails to decompress is passed on as the raw response
                             // text.
-                            CoreSYS.S msg2 = ""; try { msg2 = LWFileServer.Models.CompressionHelper.DeCompress(msg); } catch (Exception) { msg2 = msg; }
+                            CoreSYS.S reply = ""; try { reply = LWFileServer.Models.CompressionHelper.DeCompress(msg); } catch (Exception) { reply = msg; }
                             m.isOK = true;
-                            con.Invoke(new Action<CoreSYS.S>(m.fun), new object[] { msg2 });
+                            con.Invoke(m.fun, reply);
                         }
                     }
                 }
