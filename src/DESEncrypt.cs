@@ -41,12 +41,12 @@ namespace GardeLio
 
             // The key is always 16 bytes: a longer password is cut to its first 16 UTF-8 bytes and
             // a shorter one is zero-filled, so "abc" becomes 61 62 63 followed by 13 zero bytes.
-            byte[] bKey3 = new byte[16];
+            byte[] aesKey = new byte[16];
             int len = bKey.Length;
-            if (len > bKey3.Length)
-                len = bKey3.Length;
-            System.Array.Copy(bKey, bKey3, len);
-            aes.Key = bKey3;
+            if (len > aesKey.Length)
+                len = aesKey.Length;
+            System.Array.Copy(bKey, aesKey, len);
+            aes.Key = aesKey;
             byte[] bytesIV = System.Text.Encoding.UTF8.GetBytes(iv);
             byte[] bIV = new byte[16];
             for (int i = 0; i < bIV.Length; i++)
@@ -80,12 +80,12 @@ namespace GardeLio
                 byte[] bytestext = Convert.FromBase64String(text);
                 byte[] bKey = System.Text.Encoding.UTF8.GetBytes(password);
 
-                byte[] bKey3 = new byte[16];
+                byte[] aesKey = new byte[16];
                 int len = bKey.Length;
-                if (len > bKey3.Length)
-                    len = bKey3.Length;
-                System.Array.Copy(bKey, bKey3, len);
-                aes.Key = bKey3;
+                if (len > aesKey.Length)
+                    len = aesKey.Length;
+                System.Array.Copy(bKey, aesKey, len);
+                aes.Key = aesKey;
                 byte[] bytesIV = System.Text.Encoding.UTF8.GetBytes(iv);
                 byte[] bIV = new byte[16];
                 for (int i = 0; i < bIV.Length; i++)
