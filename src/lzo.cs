@@ -38,11 +38,8 @@ namespace GardeLio
         {
             try
              {
-                string gz = "";
                 byte[] bytes = Encoding.GetEncoding("UTF-8").GetBytes(txt);
-                byte[] bytes2 = LZO.In(bytes);
-                gz = Convert.ToBase64String(bytes2);
-                return gz;
+                return Convert.ToBase64String(LZO.In(bytes));
              }
              catch (Exception ex)
              {
@@ -53,12 +50,9 @@ namespace GardeLio
 
         public static string Out(string txt)
         {
-            string gz = "";
             // There is no catch here, so invalid Base64 throws to the caller.
             byte[] bytes = Convert.FromBase64String(txt);
-            byte[] bytes2 = LZO.Out(bytes);
-            gz = Encoding.GetEncoding("UTF-8").GetString(bytes2);
-            return gz;
+            return Encoding.GetEncoding("UTF-8").GetString(LZO.Out(bytes));
         }
 
 
@@ -76,8 +70,7 @@ namespace GardeLio
 
         private static char byteToChar(byte[] b)
         {
-            char c = (char)(((b[0] & 0xFF) << 8) | (b[1] & 0xFF));
-            return c;
+            return (char)(((b[0] & 0xFF) << 8) | (b[1] & 0xFF));
         }
 
 
@@ -102,8 +95,7 @@ namespace GardeLio
                 else
                     a = new byte[2] { c[i], 0x00 };
 
-                var zw = byteToChar(a);
-                txt.Add(zw);
+                txt.Add(byteToChar(a));
             }
 
             return new string(txt.ToArray());
