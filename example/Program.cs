@@ -1,5 +1,5 @@
 /*
- * Example: passes the text given as arguments through each of GardeLio's jobs and prints what
+ * Example: passes the text given as arguments through each of GardeLio's helpers and prints what
  * comes back. Client应答 needs the HTTP stand-in (stubs/HttpServer) running on localhost:20385.
  */
 using GardeLio;

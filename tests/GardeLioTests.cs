@@ -9,13 +9,13 @@ using Xunit;
 
 namespace GardeLio.Tests
 {
-    public class JobTests
+    public class GardeLioTests
     {
         // One UI thread runs a Form's message loop for every test that hands the library a Control.
         static Form form;
         static Thread ui;
 
-        static JobTests()
+        static GardeLioTests()
         {
             // The UI thread touches only locals: a static of this class would wait for this constructor.
             ManualResetEvent ready = new ManualResetEvent(false);
