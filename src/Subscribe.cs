@@ -92,8 +92,8 @@ namespace GardeLio
                 do
                 {
                     comparand = current;
-                    ReceiveString value2 = (ReceiveString)Delegate.Combine(comparand, value);
-                    current = Interlocked.CompareExchange<ReceiveString>(ref this.receiveHandler, value2, comparand);
+                    ReceiveString combined = (ReceiveString)Delegate.Combine(comparand, value);
+                    current = Interlocked.CompareExchange<ReceiveString>(ref this.receiveHandler, combined, comparand);
                 }
                 while (current != comparand);
             }
@@ -104,8 +104,8 @@ namespace GardeLio
                 do
                 {
                     comparand = current;
-                    ReceiveString value2 = (ReceiveString)Delegate.Remove(comparand, value);
-                    current = Interlocked.CompareExchange<ReceiveString>(ref this.receiveHandler, value2, comparand);
+                    ReceiveString remaining = (ReceiveString)Delegate.Remove(comparand, value);
+                    current = Interlocked.CompareExchange<ReceiveString>(ref this.receiveHandler, remaining, comparand);
                 }
                 while (current != comparand);
             }
